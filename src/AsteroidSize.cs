@@ -1,0 +1,14 @@
+using Godot;
+
+namespace Groids
+{
+    /// <summary>
+    /// Ordered from biggest to smallest.
+    /// </summary>
+    public enum AsteroidSize
+    {
+        Large,
+        Medium,
+        Small
+    }
+}
