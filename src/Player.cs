@@ -54,6 +54,8 @@ public partial class Player : CharacterBody2D
         _shieldVisual = GetNode<Polygon2D>("Shield");
         _hurtbox = GetNode<Area2D>("Hurtbox");
         _flame.Visible = false;
+        // The hurtbox scans layer 2, where the rocks sit.
+        _hurtbox.CollisionMask = 1 << 1;
 
         BuildShieldVisual();
         _hurtbox.BodyEntered += OnHurtboxBodyEntered;
