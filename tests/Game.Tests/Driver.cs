@@ -64,7 +64,7 @@ internal sealed class Driver
     /// <summary>Waits out the ship's invulnerability, then puts the rock on it for a frame.</summary>
     public void HitShip(Asteroid rock)
     {
-        while (!Player.IsAlive || Player.IsInvulnerable) Frames(1);
+        for (int i = 0; i < 300 && (!Player.IsAlive || Player.IsInvulnerable); i++) Frames(1);
         Frames(1);
         var parked = rock.GlobalPosition;
         rock.GlobalPosition = Player.GlobalPosition;

@@ -96,7 +96,8 @@ public class JobTests
     public void ClearAWave()
     {
         var game = new Driver();
-        while (game.Rocks.Count > 0)
+        // Bounded, as 4 Large rocks break in three rounds.
+        for (int round = 0; round < 3; round++)
         {
             foreach (var rock in game.Rocks) rock.TakeHit(3);
         }
