@@ -58,7 +58,6 @@ namespace Godot
         public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.X - b.X, a.Y - b.Y);
         public static Vector2 operator -(Vector2 v) => new(-v.X, -v.Y);
         public static Vector2 operator *(Vector2 v, float s) => new(v.X * s, v.Y * s);
-        public static Vector2 operator *(float s, Vector2 v) => v * s;
         public static Vector2 operator /(Vector2 v, float s) => new(v.X / s, v.Y / s);
 
         public override string ToString() => $"({X}, {Y})";
@@ -92,9 +91,6 @@ namespace Godot
             Y = Vector2.FromAngle(rotation + MathF.PI / 2) * scale.Y;
             Origin = origin;
         }
-
-        public float Rotation => MathF.Atan2(X.Y, X.X);
-        public Vector2 Scale => new(X.Length(), Y.Length());
 
         public static Vector2 operator *(Transform2D t, Vector2 v) => t.X * v.X + t.Y * v.Y + t.Origin;
 
@@ -199,11 +195,6 @@ namespace Godot
 
         public static implicit operator Variant(bool value) => new(value);
         public static implicit operator Variant(int value) => new(value);
-        public static implicit operator Variant(float value) => new(value);
-        public static implicit operator Variant(double value) => new(value);
-        public static implicit operator Variant(string value) => new(value);
-        public static implicit operator Variant(Vector2 value) => new(value);
-        public static implicit operator Variant(GodotObject value) => new(value);
 
         /// <summary>Converts the held value to a parameter or property of the given type.</summary>
         internal object? As(Type type) =>
