@@ -13,11 +13,11 @@ public partial class PauseMenu : CanvasLayer
     [Signal]
     public delegate void QuitRequestedEventHandler();
 
+    // Resume comes first, so that index 0 is the button that game over hides.
+    private static readonly string[] ButtonNames = { "Resume", "Restart", "Quit" };
+
     private Label _title = null!;
-    private Button _resume = null!;
-    private Button _restart = null!;
-    private Button _quit = null!;
-    private Button[] _buttons = null!;
+    private readonly Button[] _buttons = new Button[3];
     private int _selectedIndex;
 
     public bool IsOpen { get; private set; }
@@ -29,18 +29,13 @@ public partial class PauseMenu : CanvasLayer
         // Above the upgrade menu's layer 20, so the pause menu is never drawn under it.
         Layer = 30;
         _title = GetNode<Label>("Root/Panel/Title");
-        _resume = GetNode<Button>("Root/Panel/Buttons/Resume");
-        _restart = GetNode<Button>("Root/Panel/Buttons/Restart");
-        _quit = GetNode<Button>("Root/Panel/Buttons/Quit");
-        _buttons = new[] { _resume, _restart, _quit };
-        _resume.Text = "RESUME";
-        _restart.Text = "RESTART";
-        _quit.Text = "QUIT";
         for (var i = 0; i < _buttons.Length; i++)
         {
             // Copied per iteration so each lambda captures its own button index rather than the
             // loop variable.
             var index = i;
+            _buttons[i] = GetNode<Button>($"Root/Panel/Buttons/{ButtonNames[i]}");
+            _buttons[i].Text = ButtonNames[i].ToUpperInvariant();
             MenuStyles.Apply(_buttons[i]);
             _buttons[i].Pressed += () => OnButtonPressed(index);
             _buttons[i].MouseEntered += () => SelectIndex(index);
@@ -81,7 +76,7 @@ public partial class PauseMenu : CanvasLayer
     {
         // After game over there is no run to resume, so only Restart and Quit are offered.
         _title.Text = gameOver ? "GAME OVER" : "PAUSED";
-        _resume.Visible = !gameOver;
+        _buttons[0].Visible = !gameOver;
         Visible = true;
         IsOpen = true;
         _selectedIndex = gameOver ? 1 : 0;

@@ -59,8 +59,6 @@ namespace Godot
         public static Vector2 operator -(Vector2 v) => new(-v.X, -v.Y);
         public static Vector2 operator *(Vector2 v, float s) => new(v.X * s, v.Y * s);
         public static Vector2 operator /(Vector2 v, float s) => new(v.X / s, v.Y / s);
-
-        public override string ToString() => $"({X}, {Y})";
     }
 
     public struct Rect2

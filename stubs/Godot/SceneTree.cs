@@ -127,7 +127,7 @@ public class SceneTree : GodotObject
 
 public class SceneTreeTimer : GodotObject
 {
-    public double TimeLeft { get; set; }
+    internal double TimeLeft { get; set; }
 
     public event Action? Timeout;
 
