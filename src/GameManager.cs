@@ -328,10 +328,11 @@ public partial class GameManager : Node2D
 
         if (_progression.PendingLevelUps > 0)
         {
-            // Multiple pending level-ups; show next menu immediately.
+            // Multiple pending level-ups; show next menu immediately, or close this one below when
+            // nothing is left to offer.
             _selectingUpgrade = false;
             OpenUpgradeMenuIfNeeded();
-            return;
+            if (_selectingUpgrade) return;
         }
 
         _selectingUpgrade = false;

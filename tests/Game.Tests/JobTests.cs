@@ -144,6 +144,14 @@ public class JobTests
         Assert.False(game.Tree.Paused);
         Assert.DoesNotContain("LEVEL UP", game.Screen);
         Assert.Equal(2, System.Enum.GetValues<UpgradeId>().Sum(id => game.Player.Loadout.GetStack(id)));
+
+        // A level-up still pending when the last pick leaves nothing to offer closes the menu too.
+        game.Game.Catalog = new UpgradeCatalog { Upgrades = { new UpgradeDefinition(UpgradeId.Magnet, "Attractor", "", 1) } };
+        game.DropPickup(52 + 64, game.Centre);
+        game.Frames(1);
+        game.Tap(Godot.Key.Key1);
+        Assert.False(game.Tree.Paused);
+        Assert.DoesNotContain("LEVEL UP", game.Screen);
     }
 
     [Fact]
