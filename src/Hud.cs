@@ -4,12 +4,12 @@ namespace Groids;
 
 public partial class Hud : CanvasLayer
 {
-    private Label _scoreLabel;
-    private Label _livesLabel;
-    private Label _waveLabel;
-    private Label _levelLabel;
-    private ProgressBar _xpBar;
-    private Control _gameOver;
+    private Label _scoreLabel = null!;
+    private Label _livesLabel = null!;
+    private Label _waveLabel = null!;
+    private Label _levelLabel = null!;
+    private ProgressBar _xpBar = null!;
+    private Control _gameOver = null!;
 
     public override void _Ready()
     {

@@ -12,13 +12,13 @@ public partial class Player : CharacterBody2D
     [Export] public float FireCooldown { get; set; } = 0.22f;
     [Export] public int MaxBullets { get; set; } = 4;
     [Export] public float MuzzleOffset { get; set; } = 18f;
-    [Export] public PackedScene BulletScene { get; set; }
+    [Export] public PackedScene? BulletScene { get; set; }
     public PlayerLoadout Loadout { get; } = new();
 
-    private Polygon2D _hull;
-    private Polygon2D _flame;
-    private Polygon2D _shieldVisual;
-    private Area2D _hurtbox;
+    private Polygon2D _hull = null!;
+    private Polygon2D _flame = null!;
+    private Polygon2D _shieldVisual = null!;
+    private Area2D _hurtbox = null!;
     private float _fireTimer;
     private float _invulnerableTimer;
     private bool _alive = true;
