@@ -3,7 +3,7 @@ namespace Groids;
 /// <summary>Meta-state of the player: upgrades accumulated so far.</summary>
 public sealed class PlayerLoadout
 {
-public int MoveSpeedStacks { get; set; }
+	public int MoveSpeedStacks { get; set; }
 	public int FireRateStacks { get; set; }
 	public int ExtraBulletStacks { get; set; }
 	public int BulletSizeStacks { get; set; }
@@ -61,7 +61,7 @@ public int MoveSpeedStacks { get; set; }
 
 	public void Clear()
 	{
-MoveSpeedStacks = 0;
+		MoveSpeedStacks = 0;
 		FireRateStacks = 0;
 		ExtraBulletStacks = 0;
 		BulletSizeStacks = 0;
