@@ -6,7 +6,6 @@ namespace Groids;
 /// <summary>
 /// Owns the gameplay loop: waves, score, lives, XP, and upgrade choices.
 ///
-/// Implementation shape:
 /// - Progression state lives in the Progression class.
 /// - Upgrade menu presents three choices when the player levels up.
 /// - Run state is exposed via Score/Lives/Wave/IsGameOver properties and
@@ -178,8 +177,7 @@ public partial class GameManager : Node2D
     public void NotifyXpCollected(int amount)
     {
         if (_gameOver) return;
-        bool levelled = _progression.Grant(amount);
-        if (levelled)
+        if (_progression.Grant(amount))
         {
             // Deferred so the menu opens and the tree pauses outside the pickup's physics
             // callback; several pickups in one frame then open only one menu, since
@@ -239,8 +237,7 @@ public partial class GameManager : Node2D
             _player.Died += OnPlayerDied;
         }
 
-        Vector2 center = GetViewport().GetVisibleRect().GetCenter();
-        _player.Reset(center);
+        _player.Reset(GetViewport().GetVisibleRect().GetCenter());
     }
 
     private void OnPlayerDied()
@@ -255,8 +252,7 @@ public partial class GameManager : Node2D
         int count = StartingAsteroids + (_wave - 1);
         for (int i = 0; i < count; i++)
         {
-            var spawnPos = PickEdgeSpawn();
-            SpawnAsteroid(AsteroidSize.Large, spawnPos);
+            SpawnAsteroid(AsteroidSize.Large, PickEdgeSpawn());
         }
         EmitSignal(SignalName.WaveChanged, _wave);
     }
@@ -264,8 +260,7 @@ public partial class GameManager : Node2D
     private void CheckWaveClear()
     {
         if (_gameOver) return;
-        var asteroids = GetTree().GetNodesInGroup("asteroids");
-        if (asteroids.Count == 0)
+        if (GetTree().GetNodesInGroup("asteroids").Count == 0)
         {
             StartNextWave();
         }
