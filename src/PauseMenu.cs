@@ -17,7 +17,7 @@ public partial class PauseMenu : CanvasLayer
     private static readonly string[] ButtonNames = { "Resume", "Restart", "Quit" };
 
     private Label _title = null!;
-    private readonly Button[] _buttons = new Button[3];
+    private readonly Button[] _buttons = new Button[ButtonNames.Length];
     private int _selectedIndex;
 
     public bool IsOpen { get; private set; }

@@ -29,7 +29,7 @@ public partial class UpgradeMenu : CanvasLayer
         _title = GetNode<Label>("Root/Panel/Title");
         _hint = GetNode<Label>("Root/Panel/Hint");
         _cards = GetNode<HBoxContainer>("Root/Panel/Cards");
-        for (var i = 0; i < 3; i++)
+        for (var i = 0; i < _buttons.Length; i++)
         {
             // Copied per iteration so each lambda captures its own card index rather than the loop
             // variable.
@@ -82,13 +82,13 @@ public partial class UpgradeMenu : CanvasLayer
     {
         // Only the first three choices are shown because the menu owns exactly three cards; an
         // empty list leaves no card active and input ignored.
-        _choiceCount = Mathf.Min(3, choices.Count);
+        _choiceCount = Mathf.Min(_buttons.Length, choices.Count);
         _selectedIndex = 0;
         _title.Text = "LEVEL UP";
         _hint.Text = "← →  MOVE      ENTER  CONFIRM      1 2 3  PICK";
         Visible = true;
 
-        for (var i = 0; i < 3; i++)
+        for (var i = 0; i < _buttons.Length; i++)
         {
             var active = i < _choiceCount;
             _buttons[i].Visible = active;
@@ -128,7 +128,7 @@ public partial class UpgradeMenu : CanvasLayer
 
     private void RefreshHighlight()
     {
-        for (var i = 0; i < 3; i++)
+        for (var i = 0; i < _buttons.Length; i++)
         {
             // Hidden cards are never highlighted, even if the selected index points at one.
             var selected = Visible && i == _selectedIndex && _buttons[i].Visible;
