@@ -119,7 +119,7 @@ public static class Play
         }
         if (tree.Root.FocusOwner is { } focus && focus.IsShown()) Console.WriteLine($"focus  {focus.Name}");
 
-        var world = tree.CurrentScene?.GetChildren().FirstOrDefault(node => node.Name.ToString() == "World");
+        var world = tree.CurrentScene.GetChildren().FirstOrDefault(node => node.Name.ToString() == "World");
         Console.WriteLine(tree.Paused ? "World (paused)" : "World");
         foreach (var node in world?.GetChildren().OfType<Node2D>() ?? Enumerable.Empty<Node2D>())
         {

@@ -27,7 +27,7 @@ public class SceneTree : GodotObject
     }
 
     public Window Root { get; }
-    public Node? CurrentScene { get; set; }
+    public Node CurrentScene { get; set; } = null!;
     public bool Paused { get; set; }
     internal bool QuitRequested { get; private set; }
     internal long FramesDrawn { get; private set; }

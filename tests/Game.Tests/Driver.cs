@@ -13,7 +13,7 @@ internal sealed class Driver
 {
     public readonly SceneTree Tree = Play.Start();
 
-    public GameManager Game => (GameManager)Tree.CurrentScene!;
+    public GameManager Game => (GameManager)Tree.CurrentScene;
     public Player Player => (Player)Tree.GetFirstNodeInGroup("player")!;
     public Node2D World => Game.GetNode<Node2D>("World");
     public List<Asteroid> Rocks => Tree.GetNodesInGroup("asteroids").OfType<Asteroid>().ToList();
